@@ -1,7 +1,6 @@
 using AutoMapper;
 using GW.Basic;
 using GW.Basic.Extensions;
-using GW.Basic.Models;
 using TORDALIN.Local.BLL.Helpers;
 using TORDALIN.Local.BLL.Hubs;
 using TORDALIN.Local.BLL.Service;
@@ -442,8 +441,8 @@ namespace TORDALIN.Local.BLL
 
             _myContext.Add(entity);
 
-            var meterListRes = AddOrUpdateSubsToMeter(entity, dto);
-            if (!meterListRes.Successful)
+            var meterListRes = entity.TypeId == 3 ? AddOrUpdateSubsToMeter(entity, dto) : null;
+            if (meterListRes?.Successful == false)
             {
                 return meterListRes;
             }

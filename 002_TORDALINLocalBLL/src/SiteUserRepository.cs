@@ -2,6 +2,7 @@ using GW.Basic;
 using GW.Basic.Extensions;
 using TORDALIN.Local.BLL.Service;
 using TORDALIN.Local.DTO;
+using ConnectionInfo = TORDALIN.Local.DTO.ConnectionInfo;
 using TORDALIN.Local.DTO.User;
 using TORDALIN.Local.Models;
 using TORDALIN.Local.Models.BLL;
@@ -175,7 +176,7 @@ namespace TORDALIN.Local.BLL
                 var user = _myContext.SiteUser.Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.UserName == c.Username && o.Password == pwd);
                 if (user != null)
                 {
-                    ci.Type = ConnectionType.Site;
+                    ci.Type = ConnectionType.UserNameAndPassword;
                     ci.User = new MQTTUser()
                     {
                         Id = user.Id,
@@ -193,7 +194,7 @@ namespace TORDALIN.Local.BLL
             }
             else if(!string.IsNullOrEmpty(c.ClientId))
             {
-                ci.Type = ConnectionType.TORDALIN;
+                ci.Type = ConnectionType.ClientId;
                 var meter = _myContext.BIZ_MeterInfo.FirstOrDefault(o => o.SN==c.ClientId);
                 if (meter != null)
                 {
@@ -222,7 +223,7 @@ namespace TORDALIN.Local.BLL
             var ci = c.SessionItems["ConnectionInfo"] as ConnectionInfo;
             if (ci != null && c.TopicFilter.Topic.StartsWith("device/"))
             {
-                if (ci.Type == ConnectionType.Site)
+                if (ci.Type == ConnectionType.UserNameAndPassword)
                 {
                     var sn = c.TopicFilter.Topic.Split('/')[1];
                     if (ci.User.Meters.Any(o => o.SN == sn))
@@ -231,7 +232,7 @@ namespace TORDALIN.Local.BLL
                         return;
                     }
                 }
-                else if(ci.Type==ConnectionType.TORDALIN)
+                else if(ci.Type==ConnectionType.ClientId)
                 {
                     var sn = c.TopicFilter.Topic.Split('/')[1];
                     if (ci.Client.SN == sn)

@@ -6,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 using MQTTnet.AspNetCore;
 using MQTTnet.AspNetCore.AttributeRouting;
 using MQTTnet.AspNetCore.Extensions;
-using MQTTnet.Client.Options;
 using MQTTnet.Server;
 using MQTTnet.Server.Status;
 using System.Net.WebSockets;

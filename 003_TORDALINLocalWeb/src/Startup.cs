@@ -1,13 +1,13 @@
 using GW.Basic;
 using TORDALIN.Local.BLL;
 using TORDALIN.Local.BLL.Cache;
+using TORDALIN.Local.BLL.Helpers;
 using TORDALIN.Local.BLL.Hubs;
 using TORDALIN.Local.BLL.Service;
-using TORDALIN.Local.DTO.HUB;
-using TORDALIN.Local.Interface;
 using TORDALIN.Local.Models;
 using TORDALIN.Local.Web;
-using TORDALIN.Local.Web.Middleware;
+using TORDALIN.Local.Web.AutoMapper;
+using TORDALIN.Local.Web.Base;
 using TORDALIN.Local.Web.Tasks.Jobs;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -28,6 +28,7 @@ using Quartz.Impl.AdoJobStore;
 using MQTTnet.AspNetCore;
 using MQTTnet.AspNetCore.AttributeRouting;
 using Quartz;
+using Quartz.AspNetCore;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using System;
 using System.Collections.Generic;
@@ -108,6 +109,37 @@ namespace TORDALIN.Local.Web
             setup.InvalidModelStateResponseFactory = ResponseInvalidModel;
         }
 
+        /// <summary>
+        /// Registers the program's services; the database and everything the MQTT broker's
+        /// validator needs come before ConfigueMyService, which builds a provider from them.
+        /// </summary>
+        public void ConfigureServices(IServiceCollection services)
+        {
+            PVOutputHelper.UrlRoot = Configuration.GetValue<string>("PVOutputUrl") ?? PVOutputHelper.UrlRoot;
+            CloudHelper.CloudUrlRoot = Configuration.GetValue<string>("CloudUrl") ?? CloudHelper.CloudUrlRoot;
+
+            services.AddDbContext<MyContext>(ConfigureDbContext);
+            services.AddControllers().ConfigureApiBehaviorOptions(ConfigureApiBehavior);
+            services.AddApiVersioning(options =>
+            {
+                options.DefaultApiVersion = new ApiVersion(1, 0);
+                options.AssumeDefaultVersionWhenUnspecified = true;
+            });
+            services.AddVersionedApiExplorer(options =>
+            {
+                options.GroupNameFormat = "'v'VVV";
+                options.SubstituteApiVersionInUrl = true;
+            });
+            services.AddTransient<IConfigureOptions<SwaggerGenOptions>, ConfigureSwaggerOptions>();
+            services.AddSwaggerGen();
+            services.AddSignalR();
+            services.AddAutoMapper(typeof(AutomapperConfig));
+            services.AddMemoryCache();
+            services.AddHttpContextAccessor();
+            services.Configure<AppConfig>(Configuration.GetSection(nameof(AppConfig)));
+            ConfigueMyService(services);
+        }
+
         static void ConfigueMyService(IServiceCollection services)
         {
             services.TryAddSingleton<MyCacheContainer>();
@@ -115,7 +147,7 @@ namespace TORDALIN.Local.Web
 
             services.AddQuartz(q =>
             {
-                q.UseMicrosoftDependencyInjectionScopedJobFactory();
+                q.UseMicrosoftDependencyInjectionJobFactory();
                 q.ScheduleJob<PVOutPutJob>(trigger =>
                 {
                     // Starts on the next even second after now plus one second, then fires every
@@ -146,6 +178,9 @@ namespace TORDALIN.Local.Web
             {
                 app.UseDeveloperExceptionPage();
             }
+            // Meters read the API's answers and cannot take chunked bodies; SignalR streams stay
+            // outside.
+            app.UseWhen(context => context.Request.Path.StartsWithSegments("/api"), api => api.UseMiddleware<DeChunkerMiddleware>());
             app.UseRouting();
             app.UseCors();
             // Runs after routing and CORS but before static files, so static content also passes

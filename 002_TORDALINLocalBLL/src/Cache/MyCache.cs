@@ -1,7 +1,5 @@
-using TORDALIN.Local.CustomTranslation;
 using TORDALIN.Local.Models;
 using TORDALIN.Local.Models.BLL;
-using TORDALIN.Local.Models.Core;
 using Microsoft.Extensions.Caching.Memory;
 
 namespace TORDALIN.Local.BLL.Cache

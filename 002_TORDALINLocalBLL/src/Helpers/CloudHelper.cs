@@ -10,7 +10,10 @@ namespace TORDALIN.Local.BLL.Helpers
 {
     public class CloudHelper
     {
-        private const string CloudUrlRoot = "https://www.meter-cloud.example";
+        /// <summary>
+        /// Root address of the meter cloud; Startup sets it from the CloudUrl setting.
+        /// </summary>
+        public static string CloudUrlRoot { get; set; } = "https://www.meter-cloud.example";
         public static async Task<Result> UploadToCloud(UploadDataDTO data)
         {
             try

@@ -9,7 +9,10 @@ namespace TORDALIN.Local.BLL.Helpers
 {
     public class PVOutputHelper
     {
-        private const string UrlRoot = "https://pvoutput.org/";
+        /// <summary>
+        /// Root address of the status service; Startup sets it from the PVOutputUrl setting.
+        /// </summary>
+        public static string UrlRoot { get; set; } = "https://pvoutput.org/";
 
         public static async Task<Result> AddStatus(PVOutputAddStatusData data)
         {

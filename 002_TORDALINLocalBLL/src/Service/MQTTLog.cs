@@ -54,7 +54,7 @@ namespace TORDALIN.Local.BLL.Service
             };
             if (c.SessionItems["ConnectionInfo"] is ConnectionInfo ci)
             {
-                if (ci.Type == ConnectionType.Device)
+                if (ci.Type == ConnectionType.ClientId)
                 {
                     log.SN = ci.Client.SN;
                 }
@@ -78,7 +78,7 @@ namespace TORDALIN.Local.BLL.Service
             };
             if (c.SessionItems["ConnectionInfo"] is ConnectionInfo ci)
             {
-                if (ci.Type == ConnectionType.Device)
+                if (ci.Type == ConnectionType.ClientId)
                 {
                     log.SN = ci.Client.SN;
                 }
@@ -103,7 +103,7 @@ namespace TORDALIN.Local.BLL.Service
             };
             if (c.SessionItems["ConnectionInfo"] is ConnectionInfo ci)
             {
-                if (ci.Type == ConnectionType.Device)
+                if (ci.Type == ConnectionType.ClientId)
                 {
                     log.SN = ci.Client.SN;
                 }

@@ -5,11 +5,6 @@ using System.IO;
 using System.ComponentModel.DataAnnotations;
 using TORDALIN.Local.DTO;
 using TORDALIN.Local.Models;
-using TORDALIN.Local.Models.Constant;
-using TORDALIN.Local.Interface.DTO;
-using TORDALIN.Local.Interface.Framework;
-using TORDALIN.Local.BLL.Mqtt;
-using TORDALIN.Local.Web.Middleware;
 using TORDALIN.Local.BLL;
 using TORDALIN.Local.BLL.Service;
 using TORDALIN.Local.Models.BLL;
@@ -18,11 +13,6 @@ using Quartz.Impl.AdoJobStore;
 using System.Net.Mime;
 using MQTTnet.AspNetCore.AttributeRouting;
 using JsonSerializer = System.Text.Json.JsonSerializer;
-using TORDALIN.Local.BLL.CSVHelper;
-using TORDALIN.Local.DTO.Mqtt;
-using TORDALIN.Local.DTO.Tordalin;
-using TORDALIN.Local.DTO.Pzem;
-using TORDALIN.Local.Interface.Basic;
 using GW.Basic;
 
 namespace TORDALIN.Local.Web.Controllers

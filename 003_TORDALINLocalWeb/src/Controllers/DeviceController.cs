@@ -2,7 +2,6 @@ using TORDALIN.Local.BLL;
 using TORDALIN.Local.BLL.Service;
 using TORDALIN.Local.DTO;
 using TORDALIN.Local.DTO.Place;
-using TORDALIN.Local.Models.Devices;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using MQTTnet.AspNetCore.AttributeRouting;
@@ -45,7 +44,7 @@ namespace TORDALIN.Local.Web.Controllers
                 var conn = MqttContext.SessionItems["ConnectionInfo"] as ConnectionInfo;
                 // Only a device session whose SN matches the topic may upload; other clients get
                 // BadMessage.
-                if (conn != null && conn.Type == ConnectionType.Device && conn.Client.SN == sn)
+                if (conn != null && conn.Type == ConnectionType.ClientId && conn.Client.SN == sn)
                 {
                     string payload = Encoding.UTF8.GetString(MqttContext.ApplicationMessage.Payload);
                     var dto = JsonSerializer.Deserialize<UploadDataDTO>(payload);
@@ -89,7 +88,7 @@ namespace TORDALIN.Local.Web.Controllers
             try
             {
                 var conn = MqttContext.SessionItems["ConnectionInfo"] as ConnectionInfo;
-                if (conn != null && conn.Type == ConnectionType.Device && conn.Client.SN == sn)
+                if (conn != null && conn.Type == ConnectionType.ClientId && conn.Client.SN == sn)
                 {
                     string payload = Encoding.UTF8.GetString(MqttContext.ApplicationMessage.Payload);
                     var dto = JsonSerializer.Deserialize<TasmotaUploadDataDTO>(payload);
