@@ -123,6 +123,9 @@ namespace TORDALIN.Local.Tests
 
             Assert.Equal("Uploads come too often.", (string)(await _program.Upload(sn, 230, 1, 1, 1, 1))["message"]);
             Assert.Equal("Unknown serial number.", (string)(await _program.Upload("no-such-meter", 230, 1, 1, 1, 1))["message"]);
+            // Meters cannot read chunked bodies: the API's answers carry their length.
+            var answer = await _program.Http.PostAsync("api/v1/Sensor/UploadSensor", new StringContent("{\"SN\":\"x\"}", System.Text.Encoding.UTF8, "application/json"));
+            Assert.Null(answer.Headers.TransferEncodingChunked);
 
             // Two hours later: the energy of the two closed hours is spread over them.
             var earlier = DateTime.Now.Date.AddHours(DateTime.Now.Hour - 2);

@@ -147,6 +147,15 @@ namespace TORDALIN.Local.Tests
         }
 
         [Fact]
+        public async Task Api_Documentation_Lists_Every_Controller()
+        {
+            Assert.Contains("swagger-ui", await _program.Http.GetStringAsync("/docs/index.html"));
+            Assert.True((await _program.Http.GetAsync("/docs/custom.css")).IsSuccessStatusCode);
+            var paths = ((JObject)JObject.Parse(await _program.Http.GetStringAsync("/docs/v1/api.json"))["paths"]).Properties().Select(o => o.Name).ToList();
+            Assert.All(new[] { "Common", "Extension", "Place", "Sensor", "User" }, o => Assert.Contains(paths, p => p.StartsWith("/api/v1/" + o + "/")));
+        }
+
+        [Fact]
         public async Task App_Info_And_Time_Zones_Without_Token()
         {
             var info = (await _program.Get("api/v1/Common/AppInfo", null))["data"];
