@@ -4,8 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
-using MQTTnet.Diagnostics.Logger;
 using MQTTnet.Server;
 
 namespace MQTTnet.AspNetCore
@@ -47,7 +45,7 @@ namespace MQTTnet.AspNetCore
                 builder.ServerOptions.WithDefaultEndpoint();
             }
 
-            var server = new MqttServerFactory().CreateMqttServer(builder.ServerOptions.Build(), CreateLogger(services));
+            var server = new MqttServerFactory().CreateMqttServer(builder.ServerOptions.Build());
             builder.Attach(server);
             server.ClientDisconnectedAsync += e =>
             {
@@ -66,28 +64,6 @@ namespace MQTTnet.AspNetCore
                 _server.Dispose();
                 _server = null;
             }
-        }
-
-        /// <summary>
-        /// Passes MQTTnet's warnings and errors on to the host's logging.
-        /// </summary>
-        private static IMqttNetLogger CreateLogger(IServiceProvider services)
-        {
-            var logger = new MqttNetEventLogger();
-            var target = services.GetService<ILoggerFactory>()?.CreateLogger("MQTTnet");
-            if (target != null)
-            {
-                logger.LogMessagePublished += (sender, e) =>
-                {
-                    var message = e.LogMessage;
-                    if (message.Level >= MqttNetLogLevel.Warning)
-                    {
-                        var level = message.Level == MqttNetLogLevel.Error ? LogLevel.Error : LogLevel.Warning;
-                        target.Log(level, message.Exception, "{Source}: {Message}", message.Source, message.Message);
-                    }
-                };
-            }
-            return logger;
         }
     }
 
