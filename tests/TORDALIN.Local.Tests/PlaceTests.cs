@@ -247,7 +247,7 @@ namespace TORDALIN.Local.Tests
             var three = await _program.AddMeter(placeId, "load", 3);
             await _program.Post("api/v1/Sensor/UploadSensor", new { SN = (string)three["sn"], Datas = new[] { new[] { 1, 2, 3, 4, 5 }, new[] { 2, 3, 4, 5, 6 }, new[] { 3, 4, 5, 6, 7 } } }, null);
             var phases = (await _program.Get($"api/v1/Place/HistoryDataForTable/{placeId}?meterId={three["id"]}"))["data"]["list"].Single()["data"];
-            Assert.Equal(new decimal?[] { 3, 4, 5 }, phases.Select(o => (decimal?)o[2]).OrderBy(o => o));
+            Assert.Equal(new decimal?[] { 3, 4, 5 }, phases.Select(o => (decimal?)o[2]));
             await _program.Delete("api/v1/Place/Place/" + placeId);
         }
 

@@ -285,7 +285,7 @@ namespace TORDALIN.Local.Web.Controllers
             }
             else
             {
-                mids.AddRange(rt.Data.Subs.Select(o => o.Id));
+                mids.AddRange(rt.Data.Subs.OrderBy(o => o.SN).Select(o => o.Id));
             }
             int j = 0;
             foreach (var m in mids)
