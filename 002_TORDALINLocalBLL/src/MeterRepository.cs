@@ -89,7 +89,7 @@ namespace TORDALIN.Local.BLL
             // children sorted by SN so index 0, 1, 2 map to the _a, _b, _c suffixes.
             if(meterInfo.TypeId == 3)
             {
-                if (dto.Datas == null || dto.Datas.Length < 3)
+                if (dto.Datas == null || dto.Datas.Length < 3 || dto.Datas.Take(3).Any(o => o == null || o.Length < 5))
                 {
                     return res.Return("Invalid Datas", false);
                 }
@@ -174,7 +174,7 @@ namespace TORDALIN.Local.BLL
             meterInfo.LastValue = JsonConvert.SerializeObject(dto.Data);
 
             // This check runs after LastUpdateTime and LastValue have been changed, so a short
-            // array still updates the meter; a three-phase child gets no earlier length check.
+            // array still updates the meter; UploadData checks each array before this.
             if (dto.Data.Length < 5)
             {
                 return res.Return("Invalid data length.", false);
@@ -507,7 +507,7 @@ namespace TORDALIN.Local.BLL
             var db = _myContext.Database;
             // The raw deletes and the entity removals share one transaction so they are committed
             // together.
-            var tran = db.BeginTransaction();
+            using var tran = db.BeginTransaction();
             try
             {
                 foreach (var sub in meterInfo.Subs)
@@ -516,8 +516,8 @@ namespace TORDALIN.Local.BLL
                     _myContext.BIZ_MeterInfo.Remove(sub);
                 }
 
-                // 删除当前地点所有电表统计数据
-                db.ExecuteSqlRaw("delete from BIZ_MeterEnergy where PlaceId={0}", placeId.ToString()); //删除所有电表统计数据
+                // 删除当前电表统计数据，同一地点其他电表的统计数据保留
+                db.ExecuteSqlRaw("delete from BIZ_MeterEnergy where MeterId={0}", meterId.ToString());
                 // 删除扩展数据
                 var exsList = _myContext.BIZ_Extension.Where(o => o.MeterId == meterId).ToList();
                 foreach (var ex in exsList)

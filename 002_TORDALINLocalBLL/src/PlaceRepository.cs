@@ -74,6 +74,10 @@ namespace TORDALIN.Local.BLL
 
                 place.ImageUrl = res.Data;
             }
+            else if (!string.IsNullOrEmpty(dto.ImageUrl64))
+            {
+                return r.Return(res.Message, false);
+            }
 
             _myContext.SaveChanges();
             r.Successful = true;
@@ -96,6 +100,10 @@ namespace TORDALIN.Local.BLL
             if (res.Successful)
             {
                 place.ImageUrl = res.Data;
+            }
+            else if (!string.IsNullOrEmpty(dto.ImageUrl64))
+            {
+                return r.Return(res.Message, false);
             }
 
             _myContext.SaveChanges();
@@ -175,7 +183,7 @@ namespace TORDALIN.Local.BLL
             if (place == null) return r.Return(_lang.GetString("common.invalid-id"), false);
 
             var database = _myContext.Database;
-            var trans = database.BeginTransaction();
+            using var trans = database.BeginTransaction();
 
 
             try
@@ -196,8 +204,8 @@ namespace TORDALIN.Local.BLL
                 _myContext.Remove(place);
                 _myContext.SaveChanges();
 
-                DeleteImage(place.ImageUrl);
                 trans.Commit();
+                DeleteImage(place.ImageUrl);
             }
             catch (Exception ex)
             {

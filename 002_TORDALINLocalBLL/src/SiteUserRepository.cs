@@ -35,7 +35,7 @@ namespace TORDALIN.Local.BLL
         {
             var r = new Result<UserTokenDTO>();
             var pm = dto.Password.ToSHA256String();
-            var user = _myContext.SiteUser.Take(1).FirstOrDefault(o => o.UserName == dto.UserName);
+            var user = _myContext.SiteUser.FirstOrDefault(o => o.UserName == dto.UserName);
             if (user == null) return r.Return(_lang.GetString("validate.invalid-password"));
             if (user.Password != pm) return r.Return(_lang.GetString("validate.invalid-password"));
 

@@ -4,9 +4,11 @@ using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using TORDALIN.Local.Web.Base;
 using Xunit;
 
 namespace TORDALIN.Local.Tests
@@ -126,6 +128,11 @@ namespace TORDALIN.Local.Tests
             // Meters cannot read chunked bodies: the API's answers carry their length.
             var answer = await _program.Http.PostAsync("api/v1/Sensor/UploadSensor", new StringContent("{\"SN\":\"x\"}", System.Text.Encoding.UTF8, "application/json"));
             Assert.Null(answer.Headers.TransferEncodingChunked);
+            // An error below it hands the server's own body back, for the error page to write to.
+            var context = new DefaultHttpContext();
+            var body = context.Response.Body;
+            await Assert.ThrowsAsync<InvalidOperationException>(() => new DeChunkerMiddleware(_ => throw new InvalidOperationException()).InvokeAsync(context));
+            Assert.Same(body, context.Response.Body);
 
             // Two hours later: the energy of the two closed hours is spread over them.
             var earlier = DateTime.Now.Date.AddHours(DateTime.Now.Hour - 2);
@@ -285,14 +292,17 @@ namespace TORDALIN.Local.Tests
             Assert.All(expected, o => Assert.Equal(o.Value, decimal.Parse(status[o.Key], System.Globalization.CultureInfo.InvariantCulture)));
             Assert.True(_program.Db(db => db.BIZ_Extension.Single(o => o.Id == id).LastResultSuccessful));
 
-            // Without an API key the service refuses, and the extension keeps its answer.
-            await _program.Post(url + id, new { Type = "pvoutput", PlaceId = placeId, APIKey = "", DeviceId = "42", IsActive = true });
+            // Without a system id the service refuses, and the extension keeps its answer; the
+            // log of the failure leaves the API key out.
+            await _program.Post(url + id, new { Type = "pvoutput", PlaceId = placeId, APIKey = "key-of-the-site", DeviceId = "", IsActive = true });
             _program.Shift(grid, TimeSpan.FromMinutes(1));
             await _program.Upload(grid, 230, 1, 120, 15, 4);
             await RunPVJob(id, null);
             var refused = _program.Db(db => db.BIZ_Extension.Single(o => o.Id == id));
             Assert.False(refused.LastResultSuccessful);
             Assert.Contains("401", refused.LastResultMessage);
+            Assert.Contains("pvoutput upload error", _program.ReadLog());
+            Assert.DoesNotContain("key-of-the-site", _program.ReadLog());
 
             Assert.Equal("Deleted.", (string)(await _program.Delete(url + id))["message"]);
             Assert.Equal("Invalid id.", (string)(await _program.Get(url + id))["message"]);

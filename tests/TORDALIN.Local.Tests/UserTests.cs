@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using TORDALIN.Local.Models.Site;
 using Xunit;
 
 namespace TORDALIN.Local.Tests
@@ -32,6 +33,15 @@ namespace TORDALIN.Local.Tests
             var login = await _program.Post("api/v1/User/Login", new { UserName = "admin", Password = "admin" }, null);
             var token = (string)login["data"]["token"];
             Assert.Equal("admin", (string)(await _program.Get("api/v1/User/User", token))["data"]["username"]);
+
+            // Any user of the table logs in, not only the first.
+            _program.Db(db =>
+            {
+                db.SiteUser.Add(new SiteUser { UserName = "second", Password = db.SiteUser.Single(o => o.UserName == "admin").Password });
+                db.SaveChanges();
+            });
+            var second = await _program.Post("api/v1/User/Login", new { UserName = "second", Password = "admin" }, null);
+            Assert.Equal("second", (string)second["data"]["username"]);
 
             Assert.True((bool)(await _program.Get("api/v1/User/Logout", token))["successful"]);
             foreach (var stale in new[] { token, null })
@@ -111,14 +121,15 @@ namespace TORDALIN.Local.Tests
 
             var config = Path.Combine(_program.Folder, "data", "config.json");
             var before = File.ReadAllText(config);
-            var failed = await _program.Post("api/v1/User/Setting", new { DBType = "Sqlite", Server = "localhost", Port = 3306, Database = "tordalin_test", User = "tordalin", Password = "wrong" });
+            var failed = await _program.Post("api/v1/User/Setting", new { DBType = "MySQL", Server = "localhost", Port = 3306, Database = "tordalin_test", User = "tordalin", Password = "wrong" });
             Assert.False((bool)failed["successful"]);
             Assert.Contains("Access denied", (string)failed["message"]);
             Assert.Equal(before, File.ReadAllText(config));
 
-            var saved = await _program.Post("api/v1/User/Setting", new { DBType = "Sqlite", Server = "localhost", Port = 3306, Database = "tordalin_test", User = "tordalin", Password = "tordalin" });
+            // SQLite needs no MySQL server: the connection is kept for later without a test.
+            var saved = await _program.Post("api/v1/User/Setting", new { DBType = "Sqlite", Server = "localhost", Port = 3306, Database = "tordalin_test", User = "tordalin", Password = "wrong" });
             Assert.Equal("Saved.", (string)saved["message"]);
-            Assert.Equal(MySqlProgramHost.ConnectionString, (string)JObject.Parse(File.ReadAllText(config))["ConnectionStrings"]["MySqlConnectionString"]);
+            Assert.Equal("server=localhost;port=3306;database=tordalin_test;user=tordalin;password=wrong", (string)JObject.Parse(File.ReadAllText(config))["ConnectionStrings"]["MySqlConnectionString"]);
             Assert.Equal("tordalin_test", (string)(await _program.Get("api/v1/User/Setting"))["database"]);
         }
 

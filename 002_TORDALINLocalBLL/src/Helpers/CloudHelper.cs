@@ -18,7 +18,7 @@ namespace TORDALIN.Local.BLL.Helpers
         {
             try
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var dataString = JsonConvert.SerializeObject(data);
                 var res = await client.PostAsync(CloudUrlRoot + "/api/v1/sensor/UploadSensor"
                     , new StringContent(dataString, Encoding.UTF8, "text/plain"));

@@ -24,7 +24,7 @@ namespace TORDALIN.Local.BLL.Helpers
                 {
                     data.v2 = 0;
                 }
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.DefaultRequestHeaders.Add("X-Pvoutput-Apikey", data.APIKey);
                 client.DefaultRequestHeaders.Add("X-Pvoutput-SystemId", data.SystemId);
                 var param = new List<KeyValuePair<string, string>>();

@@ -28,17 +28,18 @@ namespace TORDALIN.Local.BLL.Service
                 if (_Dict == null || _Dict.Count == 0)
                 {
                     //读取文件
-                    _Dict = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
+                    var dict = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
                     foreach (var file in Directory.GetFiles(_host.ContentRootPath + "/Translate/Server"))
                     {
                         var lang = Path.GetFileNameWithoutExtension(file).ToLower();
                         var text = File.ReadAllText(file);
                         var dit = JsonConvert.DeserializeObject<ConcurrentDictionary<string, string>>(text);
-                        if (_Dict.ContainsKey(lang) == false)
+                        if (dict.ContainsKey(lang) == false)
                         {
-                            _Dict.TryAdd(lang, dit);
+                            dict.TryAdd(lang, dit);
                         }
                     }
+                    _Dict = dict;
                 }
 
                 return _Dict;

@@ -29,18 +29,25 @@ namespace TORDALIN.Local.Web.Base
                 var originalBodyStream = context.Response.Body;
                 context.Response.Body = responseBody;
 
-                var length = 0L;
+                long? length = null;
                 context.Response.OnStarting(() =>
                 {
                     context.Response.Headers.ContentLength = length;
                     return Task.CompletedTask;
                 });
 
-                await _next.Invoke(context);
+                try
+                {
+                    await _next.Invoke(context);
 
-                length = context.Response.Body.Length;
-                context.Response.Body.Seek(0, SeekOrigin.Begin);
-                await responseBody.CopyToAsync(originalBodyStream);
+                    length = context.Response.Body.Length;
+                    context.Response.Body.Seek(0, SeekOrigin.Begin);
+                    await responseBody.CopyToAsync(originalBodyStream);
+                }
+                finally
+                {
+                    context.Response.Body = originalBodyStream;
+                }
             }
         }
     }

@@ -327,8 +327,6 @@ namespace TORDALIN.Local.Web.Controllers
                             item.YDL,
                             item.KDL,
                             item.PL,
-                            item.GLYS,
-                            item.PL,
                             item.GLYS
                         };
                         }
@@ -413,6 +411,10 @@ namespace TORDALIN.Local.Web.Controllers
                 return new JsonResult(p);
             }
             var rt = _placeOverviewRepository.GetEnergyColumn(SiteUser.Id, id, time ?? "");
+            if (!rt.Successful)
+            {
+                return new JsonResult(rt);
+            }
             var dto = rt.Data.Select(o => o.GetPlaceBill(p.Data)).ToList();
             var r2 = rt.ChangeData<List<PlaceEnergyBillDTO>>(dto);
             return new JsonResult(r2);

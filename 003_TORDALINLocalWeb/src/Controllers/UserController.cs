@@ -149,11 +149,14 @@ namespace TORDALIN.Local.Web.Controllers
             var connection = new MySqlConnection(dto.GetConnectionString());
             try
             {
-                connection.Open();
-                string sql = "show tables";
-                MySqlCommand cmd = new MySqlCommand(sql, connection);
-                MySqlDataReader reader = cmd.ExecuteReader();
-                reader.Close();
+                if (dto.DBType == "MySQL")
+                {
+                    connection.Open();
+                    string sql = "show tables";
+                    MySqlCommand cmd = new MySqlCommand(sql, connection);
+                    MySqlDataReader reader = cmd.ExecuteReader();
+                    reader.Close();
+                }
                 var filePath = Path.Combine(Directory.GetCurrentDirectory(), "data/config.json");
                 var json = System.IO.File.ReadAllText(filePath);
                 dynamic jsonObj = JsonConvert.DeserializeObject<dynamic>(json);

@@ -109,7 +109,7 @@ namespace TORDALIN.Local.Web.Tasks.Jobs
                 var result = await PVOutputHelper.AddStatus(data);
                 if (!result.Successful)
                 {
-                    Serilog.Log.Information("pvoutput upload error:" + result.Message + "; data:" + JsonConvert.SerializeObject(data));
+                    Serilog.Log.Information("pvoutput upload error:" + result.Message + "; data:" + JsonConvert.SerializeObject(new { data.d, data.t, data.v1, data.v2, data.v3, data.v4, data.v6, data.n, data.SystemId }));
                 }
                 ext.LastResultSuccessful = result.Successful;
                 ext.LastResultMessage = result.Message;
