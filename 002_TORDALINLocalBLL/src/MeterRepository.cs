@@ -89,7 +89,7 @@ namespace TORDALIN.Local.BLL
             // children sorted by SN so index 0, 1, 2 map to the _a, _b, _c suffixes.
             if(meterInfo.TypeId == 3)
             {
-                if (dto.Datas == null || dto.Datas.Length < 3 || dto.Datas.Take(3).Any(o => o == null || o.Length < 5))
+                if (dto.Datas == null || dto.Datas.Length < 3)
                 {
                     return res.Return("Invalid Datas", false);
                 }
@@ -154,6 +154,13 @@ namespace TORDALIN.Local.BLL
         {
             Result res = new Result();
 
+            // A missing or short array is refused before the meter or its energy is touched; a
+            // three-phase child gets no earlier length check.
+            if (dto.Data == null || dto.Data.Length < 5)
+            {
+                return res.Return("Invalid data length.", false);
+            }
+
             // Scales the readings in place, so the caller's array, the stored row, LastValue and
             // the pushed update all hold scaled values.
             PlusDataByCoefficient(dto.Data, meterInfo.Coefficient);
@@ -172,13 +179,6 @@ namespace TORDALIN.Local.BLL
             //update meter
             meterInfo.LastUpdateTime = now;
             meterInfo.LastValue = JsonConvert.SerializeObject(dto.Data);
-
-            // This check runs after LastUpdateTime and LastValue have been changed, so a short
-            // array still updates the meter; UploadData checks each array before this.
-            if (dto.Data.Length < 5)
-            {
-                return res.Return("Invalid data length.", false);
-            }
 
             //保存数据
             BIZ_MeterData data = new BIZ_MeterData()
