@@ -53,7 +53,7 @@ namespace TORDALIN.Local.Tests
 
         public async Task InitializeAsync()
         {
-            var web = Path.Combine(Root, "003_TORDALINLocalWeb");
+            var web = Path.Combine(Root, "TORDALIN.Local.Web");
             foreach (var file in Directory.GetFiles(web, "*.json").Concat(Directory.GetFiles(Path.Combine(web, "Translate"), "*", SearchOption.AllDirectories))
                 .Concat(Directory.GetFiles(Path.Combine(web, "wwwroot"), "*", SearchOption.AllDirectories)))
             {
