@@ -26,7 +26,7 @@ namespace TORDALIN.Local.BLL
         private readonly IMapper _map;
         private readonly LanguageService _lang;
         private IHubContext<DataHub> _hub;
-        private readonly string[] SSS = new string[] { "a", "b", "c" };
+        private readonly string[] _phaseSuffixes = new string[] { "a", "b", "c" };
 
         public MeterRepository(MyContext myContext, IMapper map, LanguageService lang, IHubContext<DataHub> hub)
         {
@@ -163,7 +163,7 @@ namespace TORDALIN.Local.BLL
 
             // Scales the readings in place, so the caller's array, the stored row, LastValue and
             // the pushed update all hold scaled values.
-            PlusDataByCoefficient(dto.Data, meterInfo.Coefficient);
+            MultiplyDataByCoefficient(dto.Data, meterInfo.Coefficient);
 
             //是否新的小时，要计算电量
             if (meterInfo.LastUpdateTime != null)
@@ -202,7 +202,7 @@ namespace TORDALIN.Local.BLL
             return res;
         }
 
-        private void PlusDataByCoefficient(decimal?[] data, int? coefficient)
+        private void MultiplyDataByCoefficient(decimal?[] data, int? coefficient)
         {
             //Coefficient
 
@@ -397,7 +397,7 @@ namespace TORDALIN.Local.BLL
             for (int i = 0; i < dto.Subs.Count; i++)
             {
                 entity.Subs[i] = _map.Map(dto.Subs[i], entity.Subs[i]);
-                entity.Subs[i].SN = entity.SN + "_" + SSS[i];
+                entity.Subs[i].SN = entity.SN + "_" + _phaseSuffixes[i];
             }
 
             res.Successful = true;

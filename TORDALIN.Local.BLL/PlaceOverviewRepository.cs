@@ -29,10 +29,10 @@ namespace TORDALIN.Local.BLL
             _lang = lang;
 
         }
-        public GW.Basic.Result<PlaceOverviewCircleDTO> GetPowers(Guid userId, Guid? Id)
+        public GW.Basic.Result<PlaceOverviewCircleDTO> GetPowers(Guid userId, Guid? placeId)
         {
             var d = new GW.Basic.Result<PlaceOverviewCircleDTO>();
-            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == Id && o.UserId == userId);
+            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == placeId && o.UserId == userId);
             if (p == null)
                 return d.Return(_lang.GetString("common.invalid-id"));
             d.Data = new PlaceOverviewCircleDTO
@@ -53,10 +53,10 @@ namespace TORDALIN.Local.BLL
             return d;
         }
 
-        public GW.Basic.Result<PlaceOverviewYieldBillDTO> GetYieldAndBill(Guid userId, Guid? Id, DateTime? startTime, DateTime? endTime)
+        public GW.Basic.Result<PlaceOverviewYieldBillDTO> GetYieldAndBill(Guid userId, Guid? placeId, DateTime? startTime, DateTime? endTime)
         {
             var d = new GW.Basic.Result<PlaceOverviewYieldBillDTO>();
-            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == Id && o.UserId == userId);
+            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == placeId && o.UserId == userId);
             if (p == null)
                 return d.Return(_lang.GetString("common.invalid-id"));
             var data = new PlaceOverviewYieldBillDTO
@@ -65,7 +65,7 @@ namespace TORDALIN.Local.BLL
             };
             // The range is half-open, and a null start or end makes the time comparisons fail in
             // the database, so no rows are counted.
-            var query = _myContext.BIZ_MeterEnergy.Where(o => o.BIZ_MeterInfo.PlaceId == Id && o.BIZ_MeterInfo.TypeId == 1 &&
+            var query = _myContext.BIZ_MeterEnergy.Where(o => o.BIZ_MeterInfo.PlaceId == placeId && o.BIZ_MeterInfo.TypeId == 1 &&
                 o.Time >= startTime && o.Time < endTime);
 
             // Energy is summed as double so the provider can translate the Sum, then turned back
@@ -95,10 +95,10 @@ namespace TORDALIN.Local.BLL
             return d;
         }
 
-        public GW.Basic.Result<PlaceOverviewTopEnergy> GetTopEnergy(Guid userId, Guid? Id)
+        public GW.Basic.Result<PlaceOverviewTopEnergy> GetTopEnergy(Guid userId, Guid? placeId)
         {
             var d = new GW.Basic.Result<PlaceOverviewTopEnergy>();
-            var p = _myContext.BIZ_Place.Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == Id && o.UserId == userId);
+            var p = _myContext.BIZ_Place.Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == placeId && o.UserId == userId);
             if (p == null)
                 return d.Return(_lang.GetString("common.invalid-id"));
             var data = new PlaceOverviewTopEnergy
@@ -107,7 +107,7 @@ namespace TORDALIN.Local.BLL
             };
             // Every period below narrows this one base query, which already holds only TypeId 1
             // grid meters for the place.
-            var query = _myContext.BIZ_MeterEnergy.Where(o => o.BIZ_MeterInfo.PlaceId == Id && o.BIZ_MeterInfo.TypeId == 1 && o.BIZ_MeterInfo.UseType == "grid");
+            var query = _myContext.BIZ_MeterEnergy.Where(o => o.BIZ_MeterInfo.PlaceId == placeId && o.BIZ_MeterInfo.TypeId == 1 && o.BIZ_MeterInfo.UseType == "grid");
 
             decimal power = 0;
             // Only online grid meters add to the current power; offline meters and meters without
@@ -164,122 +164,120 @@ namespace TORDALIN.Local.BLL
             return d;
         }
 
-        public GW.Basic.Result<PlaceOverviewPowerDTO> GetPowerLine(Guid userId, Guid? Id, DateTime date)
+        public GW.Basic.Result<PlaceOverviewPowerDTO> GetPowerLine(Guid userId, Guid? placeId, DateTime date)
         {
-            var timeDiff=-1;
+            var feedInSign=-1;
 
+            var d = new GW.Basic.Result<PlaceOverviewPowerDTO>();
+            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == placeId && o.UserId == userId);
+            if (p == null)
+                return d.Return(_lang.GetString("common.invalid-id"));
+            var startTime = date.Date;
+
+            var endTime = date.Date.AddDays(1);
+            // Readings for the whole day are loaded once and matched to slots in memory,
+            // avoiding a query per 5-minute window.
+            var query = _myContext.BIZ_MeterData.Where(o => o.BIZ_MeterInfo.PlaceId == placeId && o.RTCTime >= startTime && o.RTCTime < endTime).OrderBy(o => o.RTCTime);
+            var readings = query.Select(o => new { meterId = o.MeterId, dt = o.RTCTime, v = o.GL }).ToList();
+            d.Data = new PlaceOverviewPowerDTO
             {
-                var d = new GW.Basic.Result<PlaceOverviewPowerDTO>();
-                var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == Id && o.UserId == userId);
-                if (p == null)
-                    return d.Return(_lang.GetString("common.invalid-id"));
-                var startTime = date.Date;
+                Series = new List<string>(),
+                List = new List<PlaceOverviewPowerDataDTO>()
+            };
 
-                var endTime = date.Date.AddDays(1);
-                // Readings for the whole day are loaded once and matched to slots in memory,
-                // avoiding a query per 5-minute window.
-                var query = _myContext.BIZ_MeterData.Where(o => o.BIZ_MeterInfo.PlaceId == Id && o.RTCTime >= startTime && o.RTCTime < endTime).OrderBy(o => o.RTCTime);
-                var qq = query.Select(o => new { meterId = o.MeterId, dt = o.RTCTime, v = o.GL }).ToList();
-                d.Data = new PlaceOverviewPowerDTO
+            var gridMeters = p.BIZ_MeterInfoList.Where(o => o.UseType == "grid").ToList();
+            var inverterMeters = p.BIZ_MeterInfoList.Where(o => o.UseType == "inverter").ToList();
+            // A place without inverter meters gets a single grid series in A1; otherwise A1 is
+            // yield, A2 feed-in and A3 load.
+            if (inverterMeters.Count == 0)
+            {
+                d.Data.Series.Add(_lang.GetString("bll.gl"));
+                // 1440 minutes divided by 5 gives 288 slots; the loop always emits every slot,
+                // even when no reading falls inside it.
+                var count = ((endTime - startTime).TotalMinutes / 5);
+                for (int i = 0; i < count; i++)
                 {
-                    Series = new List<string>(),
-                    List = new List<PlaceOverviewPowerDataDTO>()
-                };
-
-                var pms = p.BIZ_MeterInfoList.Where(o => o.UseType == "grid").ToList();
-                var invertedes = p.BIZ_MeterInfoList.Where(o => o.UseType == "inverter").ToList();
-                // A place without inverter meters gets a single grid series in A1; otherwise A1 is
-                // yield, A2 feed-in and A3 load.
-                if (invertedes.Count == 0)
-                {
-                    d.Data.Series.Add(_lang.GetString("bll.gl"));
-                    // 1440 minutes divided by 5 gives 288 slots; the loop always emits every slot,
-                    // even when no reading falls inside it.
-                    var count = ((endTime - startTime).TotalMinutes / 5);
-                    for (int i = 0; i < count; i++)
+                    var dt = startTime.AddMinutes(i * 5);
+                    var dt_end = dt.AddMinutes(5);
+                    var point = new PlaceOverviewPowerDataDTO
                     {
-                        var dt = startTime.AddMinutes(i * 5);
-                        var dt_end = dt.AddMinutes(5);
-                        var dd = new PlaceOverviewPowerDataDTO
-                        {
-                            T = dt.ToDateTimeMM(),
-                        };
-                        foreach (var item in pms)
-                        {
-                            // Only the first reading inside each 5-minute window is used per
-                            // meter, so a meter sampling faster than every 5 minutes contributes
-                            // one value per slot, not a sum or average.
-                            var qqq = qq.FirstOrDefault(o => o.meterId == item.Id && o.dt >= dt && o.dt < dt_end);
-                            if (qqq != null)
-                            {
-                                dd.A1 = dd.A1.GetValueOrDefault() + qqq.v;
-                            }
-                        }
-                        d.Data.List.Add(dd);
-                    }
-                }
-                else
-                {
-                    d.Data.Series.Add(_lang.GetString("place.overview.yield"));
-                    d.Data.Series.Add(_lang.GetString("place.overview.feed-in"));
-                    d.Data.Series.Add(_lang.GetString("place.overview.load"));
-                    var count = ((endTime - startTime).TotalMinutes / 5);
-                    for (int i = 0; i < count; i++)
+                        T = dt.ToDateTimeMM(),
+                    };
+                    foreach (var item in gridMeters)
                     {
-                        var dt = startTime.AddMinutes(i * 5);
-                        var dt_end = dt.AddMinutes(5);
-                        var dd = new PlaceOverviewPowerDataDTO
+                        // Only the first reading inside each 5-minute window is used per
+                        // meter, so a meter sampling faster than every 5 minutes contributes
+                        // one value per slot, not a sum or average.
+                        var reading = readings.FirstOrDefault(o => o.meterId == item.Id && o.dt >= dt && o.dt < dt_end);
+                        if (reading != null)
                         {
-                            T = dt.ToDateTimeMM(),
-                        };
-                        foreach (var item in pms)
-                        {
-                            var qqq = qq.FirstOrDefault(o => o.meterId == item.Id && o.dt >= dt && o.dt < dt_end);
-                            if (qqq != null)
-                            {
-                                dd.A2 = dd.A2.GetValueOrDefault() + qqq.v;
-                            }
+                            point.A1 = point.A1.GetValueOrDefault() + reading.v;
                         }
-                        foreach (var item in invertedes)
-                        {
-                            var qqq = qq.FirstOrDefault(o => o.meterId == item.Id && o.dt >= dt && o.dt < dt_end);
-                            if (qqq != null)
-                            {
-                                dd.A1 = dd.A1.GetValueOrDefault() + qqq.v;
-                            }
-                        }
-                        // Load and feed-in are filled only for 5-minute slots where at least one
-                        // grid meter reported; slots without grid data leave A2 and A3 null so the
-                        // curve shows a gap rather than zero.
-                        if (dd.A2 != null)
-                        {
-                            dd.A3 = dd.A1 + dd.A2;
-                            // The grid reading is negated only after A3 is computed, so load uses
-                            // the raw grid value while the feed-in series is shown with the
-                            // opposite sign. A3 stays null in any slot with a grid reading but no
-                            // inverter reading, because A1 is still null there.
-                            dd.A2 = dd.A2 * timeDiff;
-                        }
-                        d.Data.List.Add(dd);
                     }
+                    d.Data.List.Add(point);
                 }
-
-                d.Successful = true;
-                return d;
             }
+            else
+            {
+                d.Data.Series.Add(_lang.GetString("place.overview.yield"));
+                d.Data.Series.Add(_lang.GetString("place.overview.feed-in"));
+                d.Data.Series.Add(_lang.GetString("place.overview.load"));
+                var count = ((endTime - startTime).TotalMinutes / 5);
+                for (int i = 0; i < count; i++)
+                {
+                    var dt = startTime.AddMinutes(i * 5);
+                    var dt_end = dt.AddMinutes(5);
+                    var point = new PlaceOverviewPowerDataDTO
+                    {
+                        T = dt.ToDateTimeMM(),
+                    };
+                    foreach (var item in gridMeters)
+                    {
+                        var reading = readings.FirstOrDefault(o => o.meterId == item.Id && o.dt >= dt && o.dt < dt_end);
+                        if (reading != null)
+                        {
+                            point.A2 = point.A2.GetValueOrDefault() + reading.v;
+                        }
+                    }
+                    foreach (var item in inverterMeters)
+                    {
+                        var reading = readings.FirstOrDefault(o => o.meterId == item.Id && o.dt >= dt && o.dt < dt_end);
+                        if (reading != null)
+                        {
+                            point.A1 = point.A1.GetValueOrDefault() + reading.v;
+                        }
+                    }
+                    // Load and feed-in are filled only for 5-minute slots where at least one
+                    // grid meter reported; slots without grid data leave A2 and A3 null so the
+                    // curve shows a gap rather than zero.
+                    if (point.A2 != null)
+                    {
+                        point.A3 = point.A1 + point.A2;
+                        // The grid reading is negated only after A3 is computed, so load uses
+                        // the raw grid value while the feed-in series is shown with the
+                        // opposite sign. A3 stays null in any slot with a grid reading but no
+                        // inverter reading, because A1 is still null there.
+                        point.A2 = point.A2 * feedInSign;
+                    }
+                    d.Data.List.Add(point);
+                }
+            }
+
+            d.Successful = true;
+            return d;
         }
 
-        public GW.Basic.Result<List<PlaceOverviewEnergyColumnDTO>> GetEnergyColumn(Guid userId, Guid? Id, string time = "")
+        public GW.Basic.Result<List<PlaceOverviewEnergyColumnDTO>> GetEnergyColumn(Guid userId, Guid? placeId, string time = "")
         {
             var d = new GW.Basic.Result<List<PlaceOverviewEnergyColumnDTO>>();
-            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == Id && o.UserId == userId);
+            var p = _myContext.BIZ_Place.OrderBy(o => o.Id).Include(o => o.BIZ_MeterInfoList).FirstOrDefault(o => o.Id == placeId && o.UserId == userId);
             if (p == null)
                 return d.Return(_lang.GetString("common.invalid-id"));
 
             var startTime = DateTime.Parse("2000-01-01");
             var endTime = DateTime.Now;
 
-            var reulst = new List<PlaceOverviewEnergyColumnDTO>();
+            var columns = new List<PlaceOverviewEnergyColumnDTO>();
             try
             {
                 // A four-character value is taken as a year, seven as a year-month and ten as a
@@ -314,7 +312,7 @@ namespace TORDALIN.Local.BLL
             var inverterMeterIds = p.BIZ_MeterInfoList.Where(o => o.UseType == "inverter").Select(o => o.Id).ToList();
             // Unlike the overview totals, this query does not filter on TypeId, so any meter of
             // the place may add to the columns.
-            var q = _myContext.BIZ_MeterEnergy.Where(o => o.BIZ_MeterInfo.PlaceId == Id && o.Time >= startTime && o.Time < endTime).OrderBy(o => o.Time);
+            var q = _myContext.BIZ_MeterEnergy.Where(o => o.BIZ_MeterInfo.PlaceId == placeId && o.Time >= startTime && o.Time < endTime).OrderBy(o => o.Time);
             switch (time.Length)
             {
                 case 4://按月分
@@ -340,7 +338,7 @@ namespace TORDALIN.Local.BLL
                             // Self-use is yield minus export for the same column and may be
                             // negative if export exceeds the recorded yield.
                             rr.SelfUse = rr.Yield - rr.ToGrid;
-                            reulst.Add(rr);
+                            columns.Add(rr);
                         }
                         break;
                     }
@@ -368,7 +366,7 @@ namespace TORDALIN.Local.BLL
                             rr.ToGrid = data.Where(o => gridMeterIds.Contains(o.MeterId) && o.Time == cur.Day).Sum(o => o.ToGrid);
                             rr.Yield = data.Where(o => inverterMeterIds.Contains(o.MeterId) && o.Time == cur.Day).Sum(o => o.Energy);
                             rr.SelfUse = rr.Yield - rr.ToGrid;
-                            reulst.Add(rr);
+                            columns.Add(rr);
                         }
                         break;
                     }
@@ -395,7 +393,7 @@ namespace TORDALIN.Local.BLL
                             rr.ToGrid = data.Where(o => gridMeterIds.Contains(o.MeterId) && o.Time == cur.Hour).Sum(o => o.ToGrid);
                             rr.Yield = data.Where(o => inverterMeterIds.Contains(o.MeterId) && o.Time == cur.Hour).Sum(o => o.Energy);
                             rr.SelfUse = rr.Yield - rr.ToGrid;
-                            reulst.Add(rr);
+                            columns.Add(rr);
                         }
                         break;
                     }
@@ -420,12 +418,12 @@ namespace TORDALIN.Local.BLL
                             rr.ToGrid = data.Where(o => gridMeterIds.Contains(o.MeterId) && o.Time == item).Sum(o => o.ToGrid);
                             rr.Yield = data.Where(o => inverterMeterIds.Contains(o.MeterId) && o.Time == item).Sum(o => o.Energy);
                             rr.SelfUse = rr.Yield - rr.ToGrid;
-                            reulst.Add(rr);
+                            columns.Add(rr);
                         }
                         break;
                     }
             }
-            d.Data = reulst;
+            d.Data = columns;
             d.Successful = true;
             return d;
         }
