@@ -80,9 +80,9 @@ namespace TORDALIN.Local.Web.Tasks.Jobs
                     decimal gridImport = 0, gridExport = 0, gridPowerValue = 0;
                     foreach (var m in gridMeters)
                     {
-                        var d2 = GetDiffInDay2(m.Id, lastItemDt.Value);
-                        gridImport += d2.Item1 ?? 0;
-                        gridExport += d2.Item2 ?? 0;
+                        var gridDiff = GetGridDiffInDay(m.Id, lastItemDt.Value);
+                        gridImport += gridDiff.Item1 ?? 0;
+                        gridExport += gridDiff.Item2 ?? 0;
 
                         gridPowerValue += m.LastValue.GetSafeValue<decimal>(2, ",");
                     }
@@ -144,21 +144,19 @@ namespace TORDALIN.Local.Web.Tasks.Jobs
         /// <param name="meterId"></param>
         /// <param name="dt"></param>
         /// <returns></returns>
-        private (decimal?, decimal?) GetDiffInDay2(Guid meterId, DateTime dt)
+        private (decimal?, decimal?) GetGridDiffInDay(Guid meterId, DateTime dt)
         {
             var startTime = dt.Date;
             var q = _context.BIZ_MeterData.Where(o => o.MeterId == meterId && o.RTCTime >= startTime && o.RTCTime <= dt).OrderBy(o => o.RTCTime);
             var yongdian1 = q.FirstOrDefault()?.YDL;
             var yongdian2 = q.LastOrDefault()?.YDL;
-            // The names are swapped relative to the YDL pair, but v2 still comes out as last minus
-            // first, matching v1.
-            var gaindian2 = q.FirstOrDefault()?.KDL;
-            var gaindian1 = q.LastOrDefault()?.KDL;
+            var gaindian1 = q.FirstOrDefault()?.KDL;
+            var gaindian2 = q.LastOrDefault()?.KDL;
 
             decimal? v1 = null;
             if (yongdian2 != null && yongdian1 != null) v1 = yongdian2 - yongdian1;
             decimal? v2 = null;
-            if (gaindian1 != null && gaindian2 != null) v2 = gaindian1 - gaindian2;
+            if (gaindian2 != null && gaindian1 != null) v2 = gaindian2 - gaindian1;
             return (v1, v2);
         }
     }
