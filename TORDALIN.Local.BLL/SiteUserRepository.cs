@@ -185,7 +185,7 @@ namespace TORDALIN.Local.BLL
                     };
 
                     c.ReasonCode = MqttConnectReasonCode.Success;
-                    c.SessionItems.Add("ConnectionInfo", ci);
+                    c.SessionItems.Add(MyKeyConstants.SessionKey_ConnectionInfo, ci);
                 }
                 else
                 {
@@ -205,7 +205,7 @@ namespace TORDALIN.Local.BLL
                         SN = c.ClientId
                     };
                     c.ReasonCode = MqttConnectReasonCode.Success;
-                    c.SessionItems.Add("ConnectionInfo", ci);
+                    c.SessionItems.Add(MyKeyConstants.SessionKey_ConnectionInfo, ci);
                 }
                 else
                 {
@@ -220,7 +220,7 @@ namespace TORDALIN.Local.BLL
 
         public void ValidateSubscription(MqttSubscriptionInterceptorContext c)
         {
-            var ci = c.SessionItems["ConnectionInfo"] as ConnectionInfo;
+            var ci = c.SessionItems[MyKeyConstants.SessionKey_ConnectionInfo] as ConnectionInfo;
             if (ci != null && c.TopicFilter.Topic.StartsWith("device/"))
             {
                 if (ci.Type == ConnectionType.UserNameAndPassword)

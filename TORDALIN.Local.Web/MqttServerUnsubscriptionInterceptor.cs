@@ -10,11 +10,11 @@ namespace TORDALIN.Local.Web
     /// </summary>
     public class MqttServerUnsubscriptionInterceptor : IMqttServerUnsubscriptionInterceptor
     {
-        private readonly MQTTLogService _mQTTLogService;
+        private readonly MQTTLogService _mqttLogService;
 
-        public MqttServerUnsubscriptionInterceptor(MQTTLogService mQTTLogService)
+        public MqttServerUnsubscriptionInterceptor(MQTTLogService mqttLogService)
         {
-            _mQTTLogService = mQTTLogService;
+            _mqttLogService = mqttLogService;
         }
         /// <summary>
         /// The subscription is always removed; only logging depends on the service.
@@ -23,7 +23,7 @@ namespace TORDALIN.Local.Web
         {
             context.AcceptUnsubscription = true;
 
-            _mQTTLogService.LogUnsubscription(context);
+            _mqttLogService.LogUnsubscription(context);
 
             return Task.CompletedTask;
         }

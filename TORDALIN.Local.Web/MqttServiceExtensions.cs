@@ -54,7 +54,7 @@ namespace TORDALIN.Local.Web
             {
                 // The indexer needs the key to be present; the "as" cast gives null when the
                 // stored value is another type.
-                return client.Session.Items["ConnectionInfo"] as ConnectionInfo;
+                return client.Session.Items[MyKeyConstants.SessionKey_ConnectionInfo] as ConnectionInfo;
             }
             return null;
         }

@@ -52,7 +52,7 @@ namespace TORDALIN.Local.BLL.Service
                 ClientId = c.ClientId,
                 Type = "Subscription"
             };
-            if (c.SessionItems["ConnectionInfo"] is ConnectionInfo ci)
+            if (c.SessionItems[MyKeyConstants.SessionKey_ConnectionInfo] is ConnectionInfo ci)
             {
                 if (ci.Type == ConnectionType.ClientId)
                 {
@@ -76,7 +76,7 @@ namespace TORDALIN.Local.BLL.Service
                 ClientId = c.ClientId,
                 Type = "Publish"
             };
-            if (c.SessionItems["ConnectionInfo"] is ConnectionInfo ci)
+            if (c.SessionItems[MyKeyConstants.SessionKey_ConnectionInfo] is ConnectionInfo ci)
             {
                 if (ci.Type == ConnectionType.ClientId)
                 {
@@ -101,7 +101,7 @@ namespace TORDALIN.Local.BLL.Service
                 ClientId = c.ClientId,
                 Type = "Unsubscription"
             };
-            if (c.SessionItems["ConnectionInfo"] is ConnectionInfo ci)
+            if (c.SessionItems[MyKeyConstants.SessionKey_ConnectionInfo] is ConnectionInfo ci)
             {
                 if (ci.Type == ConnectionType.ClientId)
                 {

@@ -20,12 +20,12 @@ namespace TORDALIN.Local.Web.Controllers
     public class DeviceController : MqttBaseController
     {
         private readonly ILogger<DeviceController> _logger;
-        private readonly MQTTLogService _mQTTLogService;
+        private readonly MQTTLogService _mqttLogService;
         private readonly MeterRepository _meterRepository;
-        public DeviceController(ILogger<DeviceController> logger, MQTTLogService mQTTLogService, MeterRepository meterRepository)
+        public DeviceController(ILogger<DeviceController> logger, MQTTLogService mqttLogService, MeterRepository meterRepository)
         {
             _logger = logger;
-            _mQTTLogService = mQTTLogService;
+            _mqttLogService = mqttLogService;
             _meterRepository = meterRepository;
         }
 
@@ -38,10 +38,10 @@ namespace TORDALIN.Local.Web.Controllers
         public Task Realtime(string sn)
         {
             // The publish is logged before checks, so rejected messages are logged too.
-            _mQTTLogService.LogPublish(this.MqttContext, true);
+            _mqttLogService.LogPublish(this.MqttContext, true);
             try
             {
-                var conn = MqttContext.SessionItems["ConnectionInfo"] as ConnectionInfo;
+                var conn = MqttContext.SessionItems[MyKeyConstants.SessionKey_ConnectionInfo] as ConnectionInfo;
                 // Only a device session whose SN matches the topic may upload; other clients get
                 // BadMessage.
                 if (conn != null && conn.Type == ConnectionType.ClientId && conn.Client.SN == sn)
@@ -72,7 +72,7 @@ namespace TORDALIN.Local.Web.Controllers
         [MqttRoute("{*other}")]
         public Task Other()
         {
-            _mQTTLogService.LogPublish(this.MqttContext, false);
+            _mqttLogService.LogPublish(this.MqttContext, false);
             return BadMessage();
         }
 
@@ -84,10 +84,10 @@ namespace TORDALIN.Local.Web.Controllers
         [MqttRoute("device/{sn}/tele/SENSOR")]
         public Task tasmota_upload(string sn)
         {
-            _mQTTLogService.LogPublish(this.MqttContext, true);
+            _mqttLogService.LogPublish(this.MqttContext, true);
             try
             {
-                var conn = MqttContext.SessionItems["ConnectionInfo"] as ConnectionInfo;
+                var conn = MqttContext.SessionItems[MyKeyConstants.SessionKey_ConnectionInfo] as ConnectionInfo;
                 if (conn != null && conn.Type == ConnectionType.ClientId && conn.Client.SN == sn)
                 {
                     string payload = Encoding.UTF8.GetString(MqttContext.ApplicationMessage.Payload);
