@@ -22,11 +22,11 @@ namespace TORDALIN.Local.DTO
         /// </summary>
         public override bool Equals(object obj)
         {
-            var dTO = obj as AppInfoGetDTO;
-            return dTO != null &&
-                   Version == dTO.Version &&
-                   TimeZoneName == dTO.TimeZoneName &&
-                   UtcOffset == dTO.UtcOffset;
+            var other = obj as AppInfoGetDTO;
+            return other != null &&
+                   Version == other.Version &&
+                   TimeZoneName == other.TimeZoneName &&
+                   UtcOffset == other.UtcOffset;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace TORDALIN.Local.Web
     /// <summary>
     /// Add middleware extensions
     /// </summary>
-    public static class IPMiddlewareExtensions
+    public static class MiddlewareExtensions
     {
         /// <summary>
         /// Enable the site user validation middleware

@@ -1,3 +1,4 @@
+using GW.Basic.Extensions;
 using TORDALIN.Local.BLL;
 using TORDALIN.Local.BLL.Helpers;
 using TORDALIN.Local.BLL.Service;
@@ -37,14 +38,14 @@ namespace TORDALIN.Local.Web
             }
 
             // A missing token and an unknown or inactive one give the same 403 response.
-            var hi = GW.Basic.Extensions.HttpContextExtensions.GetHeaderInfo(httpContext);
-            if (hi.Token == null)
+            var headerInfo = httpContext.GetHeaderInfo();
+            if (headerInfo.Token == null)
             {
                 return Return(httpContext, lang.GetString("validate.invalid-token"));
             }
             // Only tokens whose Status is true are accepted; the user is loaded with the token so
             // it can be placed in Items.
-            var access = myContext.SiteUserToken.Include(o => o.SiteUser).FirstOrDefault(o => o.Token == hi.Token && o.Status == true);
+            var access = myContext.SiteUserToken.Include(o => o.SiteUser).FirstOrDefault(o => o.Token == headerInfo.Token && o.Status == true);
             if (access == null || access.SiteUser == null)
             {
                 return Return(httpContext, lang.GetString("validate.invalid-token"));

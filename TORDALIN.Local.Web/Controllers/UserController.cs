@@ -131,10 +131,10 @@ namespace TORDALIN.Local.Web.Controllers
             if (string.IsNullOrEmpty(dbType))
                 dbType = "Sqlite";
 
-            var obj1 = new SettingDTO(connectionString);
-            obj1.DBType = dbType;
+            var setting = new SettingDTO(connectionString);
+            setting.DBType = dbType;
 
-            return new JsonResult(obj1);
+            return new JsonResult(setting);
         }
 
         /// <summary>
