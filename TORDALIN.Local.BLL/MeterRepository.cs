@@ -57,7 +57,7 @@ namespace TORDALIN.Local.BLL
             // Uploads closer together than 10 seconds are always rejected, even if MinInterval is
             // set lower.
             int minInterval = 10;
-            if(meterInfo.MinInterval > 10)
+            if(meterInfo.MinInterval > minInterval)
             {
                 minInterval = meterInfo.MinInterval;
             }
